@@ -1,0 +1,8 @@
+-- The visanet database that Service1 reads and writes: its tables with the columns that the service names.
+CREATE DATABASE IF NOT EXISTS visanet DEFAULT CHARACTER SET cp1251;
+USE visanet;
+CREATE TABLE IF NOT EXISTS anketa (id INT AUTO_INCREMENT PRIMARY KEY, barcode VARCHAR(50), status INT, operator VARCHAR(100));
+CREATE TABLE IF NOT EXISTS user (id INT AUTO_INCREMENT PRIMARY KEY, data_v DATE, fio VARCHAR(100), login VARCHAR(50));
+CREATE TABLE IF NOT EXISTS users (id INT AUTO_INCREMENT PRIMARY KEY, IsAdmin INT);
+CREATE TABLE IF NOT EXISTS visa_sr (id INT AUTO_INCREMENT PRIMARY KEY, tulov_s DECIMAL(12,2), tulov_fr DECIMAL(12,2), tulov_mv DECIMAL(12,2), edit1 INT, date_edit1 DATE);
+CREATE TABLE IF NOT EXISTS visa_sr_copy (id INT AUTO_INCREMENT PRIMARY KEY, fio VARCHAR(100));
