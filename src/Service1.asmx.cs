@@ -129,48 +129,68 @@ namespace VisaNetService
         [WebMethod]
         public void UpdateTable(DataSet ds)
         {
-            connection = new MySqlConnection(connectstr);
-            connection.Open();
-            string SelectSql = "select * from users where IsAdmin = 0";
-            MySqlCommand SelectCommand = new MySqlCommand(SelectSql, connection);
-            MySqlDataAdapter da = new MySqlDataAdapter(SelectCommand);
-            MySqlCommandBuilder cb = new MySqlCommandBuilder(da);
-            DataSet ds1 = new DataSet();
-            da.Fill(ds1);
-            ds1 = ds;
-            da.Update(ds1);
+            try
+            {
+                connection = new MySqlConnection(connectstr);
+                connection.Open();
+                string SelectSql = "select * from users where IsAdmin = 0";
+                MySqlCommand SelectCommand = new MySqlCommand(SelectSql, connection);
+                MySqlDataAdapter da = new MySqlDataAdapter(SelectCommand);
+                MySqlCommandBuilder cb = new MySqlCommandBuilder(da);
+                DataSet ds1 = new DataSet();
+                da.Fill(ds1);
+                ds1 = ds;
+                da.Update(ds1);
+            }
+            finally
+            {
+                if (connection != null) connection.Close();
+            }
         }
 
         [WebMethod]
         public void AddTable(DataSet ds)
         {
-            connection = new MySqlConnection(connectstr);
-            connection.Open();
-            string SelectSql = "select * from visa_sr_copy";
-            MySqlCommand SelectCommand = new MySqlCommand(SelectSql, connection);
-            MySqlDataAdapter da = new MySqlDataAdapter(SelectCommand);
-            MySqlCommandBuilder cb = new MySqlCommandBuilder(da);
-            DataSet ds1 = new DataSet();
-            da.FillSchema(ds1, SchemaType.Source, "visa_sr_copy");
-            da.Fill(ds1, "dt");
+            try
+            {
+                connection = new MySqlConnection(connectstr);
+                connection.Open();
+                string SelectSql = "select * from visa_sr_copy";
+                MySqlCommand SelectCommand = new MySqlCommand(SelectSql, connection);
+                MySqlDataAdapter da = new MySqlDataAdapter(SelectCommand);
+                MySqlCommandBuilder cb = new MySqlCommandBuilder(da);
+                DataSet ds1 = new DataSet();
+                da.FillSchema(ds1, SchemaType.Source, "visa_sr_copy");
+                da.Fill(ds1, "dt");
 
-            ds1.Tables["dt"].Rows[0]["fio"] = "RRG";
-            ds1.Tables["dt"].AcceptChanges();
-            da.InsertCommand = cb.GetInsertCommand();
-            da.Update(ds1.Tables["dt"]);
-
+                if (ds1.Tables["dt"].Rows.Count > 0) ds1.Tables["dt"].Rows[0]["fio"] = "RRG";
+                ds1.Tables["dt"].AcceptChanges();
+                da.InsertCommand = cb.GetInsertCommand();
+                da.Update(ds.Tables[0]);
+            }
+            finally
+            {
+                if (connection != null) connection.Close();
+            }
         }
 
         [WebMethod]
         public void DelRec(string bk)
         {
-            connection = new MySqlConnection(connectstr);
-            string query = "DELETE from anketa WHERE barcode  = :barcode";
-            MySqlCommand SelectCommand = connection.CreateCommand();
-            SelectCommand.CommandText = query;
-            SelectCommand.Parameters.AddWithValue("barcode", bk);
-            connection.Open();
-            SelectCommand.ExecuteNonQuery();
+            try
+            {
+                connection = new MySqlConnection(connectstr);
+                string query = "DELETE from anketa WHERE barcode  = :barcode";
+                MySqlCommand SelectCommand = connection.CreateCommand();
+                SelectCommand.CommandText = query;
+                SelectCommand.Parameters.AddWithValue("barcode", bk);
+                connection.Open();
+                SelectCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                if (connection != null) connection.Close();
+            }
         }
 
 

@@ -55,14 +55,18 @@ namespace VisaNetService.Tests
             ds.Tables[0].Rows[1]["IsAdmin"] = 1;
             service.UpdateTable(ds);
             Assert.Equal("0,1", Sql("select group_concat(IsAdmin order by id) from users"));
+            Assert.Equal(ConnectionState.Closed, service.connection.State);
         }
 
         [Fact]
-        public void AddTableRunsThroughAndWritesNothing()
+        public void AddTableInsertsTheAddedRowsIntoAnEmptyTable()
         {
-            Sql("delete from visa_sr_copy; insert into visa_sr_copy (fio) values ('Петров')");
-            service.AddTable(new DataSet());
-            Assert.Equal("Петров", Sql("select group_concat(fio) from visa_sr_copy"));
+            Sql("delete from visa_sr_copy");
+            DataSet ds = service.FetchData("select * from visa_sr_copy");
+            ds.Tables[0].Rows.Add(null, "Сидоров");
+            service.AddTable(ds);
+            Assert.Equal("Сидоров", Sql("select group_concat(fio) from visa_sr_copy"));
+            Assert.Equal(ConnectionState.Closed, service.connection.State);
         }
 
         [Fact]
@@ -71,6 +75,7 @@ namespace VisaNetService.Tests
             Sql("delete from anketa; insert into anketa (barcode) values ('A1'), ('A2')");
             service.DelRec("A1");
             Assert.Equal("A2", Sql("select group_concat(barcode) from anketa"));
+            Assert.Equal(ConnectionState.Closed, service.connection.State);
         }
 
         [Fact]
