@@ -209,7 +209,13 @@ namespace VisaNetService
                 {
                     string dt = DateTime.Now.ToString("yyyy-MM-dd");
                     SelectCommand.CommandText = "update visa_sr set tulov_s=:tulov_s,tulov_fr=0,tulov_mv=0,edit1=1,date_edit1='" + dt + "'";
-                    SelectCommand.CommandText += " where id in (" + str_id + ")";
+                    string[] ids = str_id.Split(',');
+                    for (int i = 0; i < ids.Length; i++)
+                    {
+                        SelectCommand.Parameters.AddWithValue("id" + i, ids[i].Trim());
+                        ids[i] = ":id" + i;
+                    }
+                    SelectCommand.CommandText += " where id in (" + string.Join(",", ids) + ")";
                     SelectCommand.Parameters.AddWithValue("tulov_s", t_s);
                     SelectCommand.ExecuteNonQuery();
                     
