@@ -6,7 +6,6 @@ using System.Data.OleDb;
 using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
-using System.Windows.Forms;
 
 namespace VisaNetService
 {
@@ -260,7 +259,8 @@ namespace VisaNetService
         public void UpdateDataSet(MySqlDataAdapter da, DataSet ds, string tbl)
         {
             DataSet chg = ds.GetChanges(DataRowState.Added | DataRowState.Modified);
-            if (chg.HasErrors) MessageBox.Show("Has Errors");
+            if (chg == null) return;
+            if (chg.HasErrors) throw new Exception("Has Errors");
             da.Update(chg, tbl);
         }
 

@@ -107,6 +107,7 @@ namespace VisaNetService.Tests
             var cb = new MySqlCommandBuilder(da);
             var ds = new DataSet();
             da.Fill(ds, "visa_sr_copy");
+            service.UpdateDataSet(da, ds, "visa_sr_copy");
             ds.Tables[0].Rows[0]["fio"] = "Петров";
             ds.Tables[0].Rows.Add(2, "Сидоров");
             service.UpdateDataSet(da, ds, "visa_sr_copy");
