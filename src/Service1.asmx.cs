@@ -138,8 +138,7 @@ namespace VisaNetService
                 MySqlCommandBuilder cb = new MySqlCommandBuilder(da);
                 DataSet ds1 = new DataSet();
                 da.Fill(ds1);
-                ds1 = ds;
-                da.Update(ds1);
+                da.Update(ds);
             }
             finally
             {
@@ -269,7 +268,6 @@ namespace VisaNetService
             DataSet ds = new DataSet();
             ds.Locale = System.Globalization.CultureInfo.InvariantCulture;
 
-            DataSet results = ds;
             DataTable workTable = sr.Clone();
 
             bool hasDate = false;
@@ -288,14 +286,14 @@ namespace VisaNetService
                 {
                     workTable.ImportRow(row);
                 }
-                results.Tables.Add(workTable);
+                ds.Tables.Add(workTable);
             }
             else
             {
-                results.Tables.Add(sr.Copy());
+                ds.Tables.Add(sr.Copy());
             }
 
-            return results;
+            return ds;
         }
     }
 }
